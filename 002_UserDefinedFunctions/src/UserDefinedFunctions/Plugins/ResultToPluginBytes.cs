@@ -1,0 +1,63 @@
+namespace MELSALIO.DataAcquisition.Udf.Plugins
+{
+    using System.IO;
+    using System.Text;
+
+    public class ResultToPluginBytes : ResultToPlugin
+    {
+        public byte[] Value { get; set; }
+
+        public ResultToPluginBytes(CompletionStatus status, byte[] value)
+            : base(StatementExchangeUnit.SerializationClassTokenId.ResultToPluginBytes, status)
+        {
+            Value = value;
+        }
+
+        internal ResultToPluginBytes(BinaryReader binaryReader)
+            : base(binaryReader)
+        {
+            var length = StatementExchangeUnit.Read7BitEncodedInt(binaryReader);
+            Value = binaryReader.ReadBytes(length);
+        }
+
+        public override void Serialize(BinaryWriter binaryWriter)
+        {
+            base.Serialize(binaryWriter);
+
+            var length = Value == null ? 0 : Value.Length;
+
+            StatementExchangeUnit.Write7BitEncodedInt(binaryWriter, length);
+            if (Value != null)
+            {
+                binaryWriter.Write(Value);
+            }
+        }
+
+        public override string ToDiagnosticString()
+        {
+            var diag = new StringBuilder();
+
+            diag.Append('{');
+            diag.Append("=bts");
+            diag.Append(' ');
+
+            var length = Value == null ? 0 : Value.Length;
+            diag.Append(base.ToDiagnosticString());
+
+            for (var i = 0; i < length; i++)
+            {
+                diag.Append(' ');
+                diag.Append(Value[i]);
+                if (i > 256)
+                {
+                    diag.Append("...");
+                    break;
+                }
+            }
+
+            diag.Append('}');
+
+            return diag.ToString();
+        }
+    }
+}
