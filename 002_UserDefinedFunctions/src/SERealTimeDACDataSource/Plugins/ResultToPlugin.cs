@@ -81,5 +81,10 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
         {
             return Status.ToString();
         }
+
+        public string PrettyPrint()
+        {
+            return ToDiagnosticString();
+        }
     }
 }

@@ -64,5 +64,30 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
     ///  Amount of registers in the list.
     ///</summary>
     public int Length => _data.Length;
+
+    public ushort GetRegister(ushort address)
+    {
+      return _data[address];
+    }
+
+    public ushort[] GetRegisters(ushort address, int numberOfRegisters)
+    {
+      return ModbusUtilities.GetBlock(this, address, numberOfRegisters);
+    }
+
+    public void MoveRegisters(ushort address, int numberOfRegisters, int distance)
+    {
+      ModbusUtilities.ShiftBlock(this, address, numberOfRegisters, distance);
+    }
+
+    public void SetRegister(ushort address, ushort value)
+    {
+      _data[address] = value;
+    }
+
+    public void SetRegisters(ushort address, ushort[] values)
+    {
+      values.CopyTo(_data, address);
+    }
   }
 }

@@ -3,6 +3,7 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
     using System.Globalization;
     using System.IO;
     using System.Text;
+    using static StatementExchangeUnit;
 
     public class RequestFromPluginLogInfo : RequestFromPlugin
     {

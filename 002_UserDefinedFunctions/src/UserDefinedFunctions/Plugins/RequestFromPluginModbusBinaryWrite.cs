@@ -4,6 +4,7 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
     using System.IO;
     using System.Linq;
     using System.Text;
+    using static StatementExchangeUnit;
 
     public class RequestFromPluginModbusBinaryWrite : RequestFromPlugin
     {

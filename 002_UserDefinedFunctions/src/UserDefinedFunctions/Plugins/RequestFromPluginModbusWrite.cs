@@ -2,6 +2,7 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
 {
     using System.IO;
     using System.Text;
+    using static StatementExchangeUnit;
 
     public class RequestFromPluginModbusWrite : RequestFromPlugin
     {

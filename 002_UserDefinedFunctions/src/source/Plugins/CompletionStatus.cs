@@ -18,6 +18,8 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
     {
         None = 0,
         Okay = 1,
+        Good = Okay,
+        Success = Okay,
         Unknown = 2,
         Disposing = 3,
         InProgress = 4,
@@ -50,6 +52,14 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
         ModbusExceptionUnknown = 62,
         ModbusResponseFunctionMismatch = 63,
         ModbusResponseUnexpectedLength = 64,
-        ModbusResponseInvalid = 65
+        ModbusResponseInvalid = 65,
+        NotSupportedGeneral = 66,
+        NotSupportedRequest = 67,
+        INVALID_TAG_REQUEST = 68,
+        RESPONSE_BLOCK_INCORRECT = 69,
+        BadDevice = 70,
+        RequestNotHandled = 71,
+        NotOkay = 72,
+        ErrorPluginInternal = 73
     }
 }

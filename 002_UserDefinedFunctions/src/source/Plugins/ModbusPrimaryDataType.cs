@@ -17,6 +17,7 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
         DiscreteInput = 0x01,
         InputRegister = 0x03,
         HoldingRegister = 0x04,
+        PrimaryRegister = HoldingRegister,
         Void = 0xFD,
         Unspecified = 0xFE,
         Invalid = 0xFF

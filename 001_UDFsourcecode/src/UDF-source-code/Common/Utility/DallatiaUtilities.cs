@@ -31,11 +31,11 @@ namespace MELSALIO.DataAcquisition.Udf.Common
 		/// </returns>
 		public static DateTime GetDallatiaTimestamp(Plugins.IModbusRegisterList block, int index)
 		{
-			int month = Plugins.ModbusUtilities.GetUInt16(block, index);
-			int day = Plugins.ModbusUtilities.GetUInt16(block, index + 1);
-			int year = Plugins.ModbusUtilities.GetUInt16(block, index + 2);
-			int hour = Plugins.ModbusUtilities.GetUInt16(block, index + 3);
-			int minute = Plugins.ModbusUtilities.GetUInt16(block, index + 4);
+			int month = (int)Plugins.ModbusUtilities.GetUInt16(block, index);
+			int day = (int)Plugins.ModbusUtilities.GetUInt16(block, index + 1);
+			int year = (int)Plugins.ModbusUtilities.GetUInt16(block, index + 2);
+			int hour = (int)Plugins.ModbusUtilities.GetUInt16(block, index + 3);
+			int minute = (int)Plugins.ModbusUtilities.GetUInt16(block, index + 4);
 			uint millisecond = Plugins.ModbusUtilities.GetUInt16(block, index + 5);
 			int second = (int)millisecond / 1000;
 			millisecond = millisecond - ((uint)second * 1000);
@@ -55,11 +55,11 @@ namespace MELSALIO.DataAcquisition.Udf.Common
 		/// </returns>
 		public static DateTime GetDallatiaTimestamp(short[] block, int index)
 		{
-			int month = Plugins.ModbusUtilities.GetUInt16(block, index);
-			int day = Plugins.ModbusUtilities.GetUInt16(block, index + 1);
-			int year = Plugins.ModbusUtilities.GetUInt16(block, index + 2);
-			int hour = Plugins.ModbusUtilities.GetUInt16(block, index + 3);
-			int minute = Plugins.ModbusUtilities.GetUInt16(block, index + 4);
+			int month = (int)Plugins.ModbusUtilities.GetUInt16(block, index);
+			int day = (int)Plugins.ModbusUtilities.GetUInt16(block, index + 1);
+			int year = (int)Plugins.ModbusUtilities.GetUInt16(block, index + 2);
+			int hour = (int)Plugins.ModbusUtilities.GetUInt16(block, index + 3);
+			int minute = (int)Plugins.ModbusUtilities.GetUInt16(block, index + 4);
 			uint millisecond = Plugins.ModbusUtilities.GetUInt16(block, index + 5);
 			int second = (int)millisecond / 1000;
 			millisecond = millisecond - ((uint)second * 1000);

@@ -6,6 +6,60 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
     using System.Text;
 
     /// <summary>
+    ///   Represents an common base for all requests from SCADA server to plugin.
+    /// </summary>
+    public abstract class RequestToPlugin : StatementExchangeUnit
+    {
+        /// <summary>
+        ///   Gets or sets the user-defined name of the parameter for identification.
+        /// </summary>
+        public string Tag { get; set; }
+
+        /// <summary>
+        ///   Initializes an instance of this class.
+        /// </summary>
+        /// <param name="tokenId">
+        ///   The ID of the type.
+        /// </param>
+        /// <param name="statementId">
+        ///   The ID of the statement within the current script execution.
+        /// </param>
+        /// <param name="tag">
+        ///   The user-defined name of the parameter for identification.
+        /// </param>
+        protected RequestToPlugin(SerializationClassTokenId tokenId, short statementId, string tag)
+            : base(tokenId, statementId)
+        {
+            Tag = tag;
+        }
+
+        /// <summary>
+        ///   Reinitializes an instance of this class from the data source being presented
+        ///   by the binary reader.
+        /// </summary>
+        /// <param name="binaryReader">
+        ///   The reder to deserialize from.
+        /// </param>
+        protected RequestToPlugin(BinaryReader binaryReader)
+            : base(binaryReader)
+        {
+            Tag = binaryReader.ReadString();
+        }
+
+        /// <summary>
+        ///   Serializes the object.
+        /// </summary>
+        /// <param name="binaryWriter">
+        ///   The writer to serialize to.
+        /// </param>
+        public override void Serialize(BinaryWriter binaryWriter)
+        {
+            base.Serialize(binaryWriter);
+            binaryWriter.Write(this.Tag == null ? string.Empty : this.Tag);
+        }
+    }
+
+    /// <summary>
     ///   Represents a request with the specific parameters for reading a single value.
     /// </summary>
     public class RequestToPluginReadValue : RequestToPlugin
@@ -993,6 +1047,145 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
             sb.Append("?Cfg");
             sb.Append(' ');
             sb.Append(SetupCount);
+
+            sb.Append('}');
+
+            return sb.ToString();
+        }
+    }
+
+    /// <summary>
+    ///   Represents a ping request that asks the plugin to call back the server a number of times.
+    /// </summary>
+    public class RequestToPluginPing : RequestToPlugin
+    {
+        /// <summary>
+        ///   Gets or sets the number of callbacks to the server.
+        /// </summary>
+        public double NumberOfCallbacks { get; set; }
+
+        /// <summary>
+        ///   Initializes an instance of this class.
+        /// </summary>
+        /// <param name="statementId">
+        ///   The ID of the statement within the current script execution.
+        /// </param>
+        /// <param name="tag">
+        ///   The user-defined name of the parameter for identification.
+        /// </param>
+        /// <param name="numberOfCallbacks">
+        ///   The number of callbacks to the server.
+        /// </param>
+        public RequestToPluginPing(
+            short statementId,
+            string tag,
+            double numberOfCallbacks)
+            : base(StatementExchangeUnit.SerializationClassTokenId.RequestToPluginPing, statementId, tag)
+        {
+            NumberOfCallbacks = numberOfCallbacks;
+        }
+
+        /// <summary>
+        ///   Reinitializes an instance of this class from the data source being presented
+        ///   by the binary reader.
+        /// </summary>
+        /// <param name="binaryReader">
+        ///   The reder to deserialize from.
+        /// </param>
+        public RequestToPluginPing(BinaryReader binaryReader)
+            : base(binaryReader)
+        {
+            NumberOfCallbacks = binaryReader.ReadDouble();
+        }
+
+        /// <summary>
+        ///   Serializes the object.
+        /// </summary>
+        /// <param name="binaryWriter">
+        ///   The writer to serialize to.
+        /// </param>
+        public override void Serialize(BinaryWriter binaryWriter)
+        {
+            base.Serialize(binaryWriter);
+            binaryWriter.Write(this.NumberOfCallbacks);
+        }
+
+        /// <summary>
+        ///   Gets a string containing the diagnostic representation of the object.
+        /// </summary>
+        /// <returns>
+        ///   String containing all data fields formatted for diagnosis and human reading.
+        /// </returns>
+        public override string ToDiagnosticString()
+        {
+            var sb = new StringBuilder();
+
+            sb.Append('{');
+
+            sb.Append(this.StatementId);
+            sb.Append(' ');
+            sb.Append("?Png");
+            sb.Append(' ');
+            sb.Append(this.Tag);
+            sb.Append(' ');
+            sb.Append(this.NumberOfCallbacks.ToString(CultureInfo.InvariantCulture));
+
+            sb.Append('}');
+
+            return sb.ToString();
+        }
+    }
+
+    /// <summary>
+    ///   Represents a request for reading the identification of the device.
+    /// </summary>
+    public class RequestToPluginDeviceIdentification : RequestToPlugin
+    {
+        /// <summary>
+        ///   Initializes an instance of this class.
+        /// </summary>
+        /// <param name="statementId">
+        ///   The ID of the statement within the current script execution.
+        /// </param>
+        /// <param name="tag">
+        ///   The user-defined name of the parameter for identification.
+        /// </param>
+        public RequestToPluginDeviceIdentification(
+            short statementId,
+            string tag)
+            : base(StatementExchangeUnit.SerializationClassTokenId.RequestToPluginDeviceIdentification, statementId, tag)
+        {
+        }
+
+        /// <summary>
+        ///   Reinitializes an instance of this class from the data source being presented
+        ///   by the binary reader.
+        /// </summary>
+        /// <param name="binaryReader">
+        ///   The reder to deserialize from.
+        /// </param>
+        public RequestToPluginDeviceIdentification(BinaryReader binaryReader)
+            : base(binaryReader)
+        {
+        }
+
+        /// <summary>
+        ///   Gets a string containing the diagnostic representation of the object.
+        /// </summary>
+        /// <returns>
+        ///   String containing all data fields formatted for diagnosis and human reading.
+        /// </returns>
+        public override string ToDiagnosticString()
+        {
+            var sb = new StringBuilder();
+
+            sb.Append('{');
+
+            sb.Append(this.StatementId);
+            sb.Append(' ');
+            sb.Append("?Did");
+            sb.Append(' ');
+            sb.Append(this.Tag);
 
             sb.Append('}');
 
