@@ -59,15 +59,10 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
             s_shutdownSignal.Reset();
         }
         /// <summary>
-        /// Hands a message from the host to its device, or shuts down on the stop message.
+        /// Hands a message from the host to its device, created on its first message.
         /// </summary>
         internal void ProcessMessage(byte[] bytes)
         {
-            if (Message.IsStopMessage(bytes))
-            {
-                Shutdown();
-                return;
-            }
             int deviceId = Message.GetDeviceId(bytes);
             Device device;
             if (!_devices.TryGetValue(deviceId, out device))
@@ -78,6 +73,9 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
             }
             device.ProcessMessage(bytes);
         }
+        /// <summary>
+        /// Called once the host sent the stop message or closed its pipe.
+        /// </summary>
         internal void Shutdown()
         {
             IsShutdown = true;

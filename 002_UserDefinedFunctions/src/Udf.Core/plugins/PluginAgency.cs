@@ -52,7 +52,7 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
             var thread = new Thread(() =>
             {
                 byte[] frame;
-                while (!DeviceFactory.IsShutdown && (frame = _transmitter.ReceiveFrame()) != null)
+                while ((frame = _transmitter.ReceiveFrame()) != null && !Message.IsStopMessage(frame))
                 {
                     Factory.ProcessMessage(frame);
                 }

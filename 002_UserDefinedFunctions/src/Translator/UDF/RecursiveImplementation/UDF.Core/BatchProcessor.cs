@@ -490,7 +490,7 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
             var exchangeError = _exchangeError;
             var exchangeId = _currentExchangeId;
             var sessionId = _currentSessionId;
-            var status5 = CompletionStatus.ErrorSystemInternal;
+            var status5 = exchangeError ? _status : CompletionStatus.ErrorSystemInternal;
             try
             {
                 if (!exchangeError)
