@@ -31,7 +31,14 @@ namespace MELSALIO.DataAcquisition.HostStandIn
                         continue;
                     }
                     Console.WriteLine(line);
-                    host.Request(Parse(line, device));
+                    try
+                    {
+                        host.Request(Parse(line, device));
+                    }
+                    catch (FormatException ex)
+                    {
+                        Console.WriteLine("? " + ex.Message);
+                    }
                 }
                 host.Stop();
             }

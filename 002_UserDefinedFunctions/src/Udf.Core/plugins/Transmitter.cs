@@ -50,7 +50,7 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
             {
                 return null;
             }
-            var frame = new byte[BitConverter.ToInt32(length, 0)];
+            var frame = new byte[length[0] | (length[1] << 8) | (length[2] << 16) | (length[3] << 24)];
             Buffer.BlockCopy(length, 0, frame, 0, 4);
             return ReadFully(frame, 4, frame.Length - 4) ? frame : null;
         }
