@@ -34,9 +34,6 @@ namespace MELSALIO.DataAcquisition.HostStandIn
             Answer = device.Answer;
             _output = output;
             string name = Guid.NewGuid().ToString("N");
-            _adaptorPipe = new NamedPipeServerStream("udf-adaptor-" + name, PipeDirection.Out);
-            _pluginPipe = new NamedPipeServerStream("udf-plugin-" + name, PipeDirection.In);
-            Task connected = Task.WhenAll(_adaptorPipe.WaitForConnectionAsync(), _pluginPipe.WaitForConnectionAsync());
             var query = new PluginInfo
             {
                 PluginAssemblyName = pluginAssemblyPath,
@@ -44,6 +41,9 @@ namespace MELSALIO.DataAcquisition.HostStandIn
                 PluginPipeName = "udf-plugin-" + name,
                 FrameworkVersion = FrameworkVersion
             };
+            _adaptorPipe = new NamedPipeServerStream(query.AdaptorPipeName, PipeDirection.Out);
+            _pluginPipe = new NamedPipeServerStream(query.PluginPipeName, PipeDirection.In);
+            Task connected = Task.WhenAll(_adaptorPipe.WaitForConnectionAsync(), _pluginPipe.WaitForConnectionAsync());
             StartAnswer = PluginHost.Start(query.ToJson());
             if (PluginInfo.FromJson(StartAnswer).Status == "Okay")
             {

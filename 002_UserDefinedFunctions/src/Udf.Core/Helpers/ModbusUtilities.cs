@@ -65,26 +65,41 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
     ///</summary>
     public int Length => _data.Length;
 
+    ///<summary>
+    ///  The register at an address, which is its position in the list.
+    ///</summary>
     public ushort GetRegister(ushort address)
     {
       return _data[address];
     }
 
+    ///<summary>
+    ///  A copy of consecutive registers from an address.
+    ///</summary>
     public ushort[] GetRegisters(ushort address, int numberOfRegisters)
     {
       return ModbusUtilities.GetBlock(this, address, numberOfRegisters);
     }
 
+    ///<summary>
+    ///  Move consecutive registers from an address by a distance, see <see cref="ModbusUtilities.ShiftBlock"/>.
+    ///</summary>
     public void MoveRegisters(ushort address, int numberOfRegisters, int distance)
     {
       ModbusUtilities.ShiftBlock(this, address, numberOfRegisters, distance);
     }
 
+    ///<summary>
+    ///  Set the register at an address.
+    ///</summary>
     public void SetRegister(ushort address, ushort value)
     {
       _data[address] = value;
     }
 
+    ///<summary>
+    ///  Set consecutive registers from an address.
+    ///</summary>
     public void SetRegisters(ushort address, ushort[] values)
     {
       values.CopyTo(_data, address);
