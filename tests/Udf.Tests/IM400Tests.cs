@@ -76,8 +76,10 @@ namespace MELSALIO.DataAcquisition.Udf.Tests
 
                 Hosts.Set(device, 0x4E1C, 0, 0, 0, 4, 0, 4, 1);
                 Hosts.Set(device, 0x4E46, 4, 26, 0x0C0A, 0x0800, 0, 0x2400, 0, 0, 0, 0, 0, 5);
-                var record = Assert.IsType<LogRecordEvent>(Assert.Single(Hosts.Result<ResultFromPluginLogPoll>(host.Request(poll)).Records));
+                var incremental = Hosts.Result<ResultFromPluginLogPoll>(host.Request(poll));
+                var record = Assert.IsType<LogRecordEvent>(Assert.Single(incremental.Records));
                 Assert.Equal("Injection Disabled", record.CauseValue);
+                Assert.Equal(0, incremental.NumberOfRemainingRecords);
             }
         }
 
@@ -121,6 +123,9 @@ namespace MELSALIO.DataAcquisition.Udf.Tests
             Assert.Equal(new[] { 22u, 38u }, records.Select(r => r.EventType));
             Assert.Equal(new[] { "10001", "10001" }, records.Select(r => r.EventId));
             Assert.Empty(im400.PrimaryEventCause);
+
+            var afterEmptySlot = log.GetRecordFromValidBlock(device, new short[12].Concat(primary).ToArray()).Cast<LogRecordEvent>();
+            Assert.Equal(new[] { "10001" }, afterEmptySlot.Select(r => r.EventId));
         }
 
         [Fact]

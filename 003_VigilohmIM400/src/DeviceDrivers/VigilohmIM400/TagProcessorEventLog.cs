@@ -141,7 +141,7 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.VigilohmIM400
                         {
                             ResultSetToPlugin response = device.Send(new RequestSetFromPlugin(recordRequests));
                             records = GetRecordsFromResponse(device, response);
-                            missingRecords = ((records == null || records.Length == 0) ? 0 : ActualNumberOfEvents - records.Length);
+                            missingRecords = ((records == null || records.Length == 0) ? 0 : PendingEventCount - records.Length);
                         }
                     }
                 }
@@ -315,6 +315,7 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.VigilohmIM400
                 var savePos = (ushort)dataBlock[position++];
                 if (savePos == 0)
                 {
+                    position += RecordLength - 1;
                     continue;
                 }
 
