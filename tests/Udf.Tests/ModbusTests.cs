@@ -81,12 +81,16 @@ namespace MELSALIO.DataAcquisition.Udf.Tests
             var objects = ModbusUtilities.ProcessFC4314Response(new byte[] { 43, 14, 1, 0x81, 0, 0, 2, 0, 2, 83, 69, 1, 1, 73 }, ref status);
             Assert.Equal(CompletionStatus.Okay, status);
             Assert.Equal("VendorName: SE, ProductCode: I", ModbusUtilities.WriteFC4314Response(objects, false));
+            Assert.Equal("SE,I", ModbusUtilities.WriteFC4314Response(objects, true));
             Assert.Equal("{\"VendorName\":\"SE\",\"Custom200\":\"a\\\"\\u003c\"}", ModbusUtilities.WriteFC4314ResponseAsJson(new Dictionary<byte, object> { { 0, "SE" }, { 200, "a\"<" } }));
 
             IModbusRegisterList list = new ModbusList(new ushort[6]);
             list.SetRegisters(1, new ushort[] { 1, 2, 3 });
             list.MoveRegisters(1, 3, 2);
             Assert.Equal(new ushort[] { 0, 1, 2, 1, 2, 3 }, list.GetRegisters(0, 6));
+            list.MoveRegisters(3, 3, 1);
+            list.MoveRegisters(1, 4, -1);
+            Assert.Equal(new ushort[] { 1, 2, 1, 1, 1, 2 }, list.GetRegisters(0, 6));
             list.SetRegister(0, 9);
             Assert.Equal(9, list.GetRegister(0));
         }

@@ -86,6 +86,14 @@ namespace MELSALIO.DataAcquisition.Udf.Tests
             Assert.Equal(new[] { "user", "secret" }, new[] { write.User, write.Password });
             Assert.Contains("{12 ?Png ping 2.5}", copy.ToDiagnosticString());
             Assert.Contains("2025-12-06 05:46:40.250/1070107", copy.ToDiagnosticString());
+
+            var empty = Message.Deserialize(Message.Serialize(new Message(2, 1, 42, 3, new StatementExchangeUnit[]
+            {
+                new RequestToPluginUnstructured(1, "raw", null),
+                new RequestSetFromPlugin(new RequestFromPlugin[] { new RequestFromPluginUnstructured((byte[])null) })
+            })));
+            Assert.Contains("{1 ?Uns raw}", empty.ToDiagnosticString());
+            Assert.Empty(((RequestFromPluginUnstructured)((RequestSetFromPlugin)empty.Statements[1]).Requests[0]).Value);
         }
 
         [Fact]

@@ -107,6 +107,10 @@ namespace MELSALIO.DataAcquisition.Udf.Tests
                 host.Answer = request => new ResultToPluginBytes(CompletionStatus.Okay, new byte[] { 43, 14, 1, 0x81, 0, 0, 1, 0, 9, 65 });
                 final = host.Request(new RequestToPluginDeviceIdentification(1, "Identification"));
                 Assert.Equal(CompletionStatus.RESPONSE_BLOCK_INCORRECT, Hosts.Status(final));
+
+                host.Device.Identification.Clear();
+                host.Answer = host.Device.Answer;
+                Assert.Equal("{}", Hosts.Result<ResultFromPluginString>(host.Request(new RequestToPluginDeviceIdentification(1, "Identification"))).Value);
             }
         }
 
@@ -145,6 +149,8 @@ namespace MELSALIO.DataAcquisition.Udf.Tests
                 Assert.Equal(CompletionStatus.NotSupportedGeneral, Hosts.Status(host.Request(new RequestToPluginReadValue(1, "unclaimed"))));
                 Assert.Equal(CompletionStatus.NotSupportedGeneral, Hosts.Status(host.Request(new RequestToPluginReadLabel(1, "unclaimed", "device"))));
                 Assert.Equal(CompletionStatus.NotSupportedRequest, Hosts.Status(host.Request(new RequestToPluginUnstructured(1, "setup", new byte[] { 1 }))));
+                var final = host.Request(new RequestToPluginReadValue(5, "unbuildable"));
+                Assert.Equal(new object[] { (short)5, CompletionStatus.NotSupportedRequest }, new object[] { final.Statements[0].StatementId, Hosts.Status(final) });
             }
         }
 
@@ -179,7 +185,7 @@ namespace MELSALIO.DataAcquisition.Udf.Tests
         }
 
         [Fact]
-        public void AHostThatStopsMidRequestGivesTheWaitingProcessorDisposing()
+        public void AHostThatStopsOrNeverAnswersMidRequestGivesTheWaitingProcessorDisposingOrATimeout()
         {
             TestFactory.Held.Reset();
             using (var host = Hosts.Start(Hosts.TestPlugin, Hosts.Device()))
@@ -189,6 +195,23 @@ namespace MELSALIO.DataAcquisition.Udf.Tests
                 host.Stop();
                 Assert.True(TestFactory.Held.WaitOne(10000));
                 Assert.Equal(CompletionStatus.Disposing, TestFactory.HeldStatus);
+            }
+
+            TestFactory.Held.Reset();
+            RecursiveBatchProcessor.ResponseTimeout = 300;
+            try
+            {
+                using (var host = Hosts.Start(Hosts.TestPlugin, Hosts.Device()))
+                {
+                    host.Transmitter.SendMessage(new Message(2, 1, 8, 1, new StatementExchangeUnit[] { new RequestToPluginReadValue(1, "hold") }));
+                    Assert.IsType<RequestSetFromPlugin>(Message.Deserialize(host.Transmitter.ReceiveFrame()).Statements[0]);
+                    Assert.True(TestFactory.Held.WaitOne(10000));
+                    Assert.Equal(CompletionStatus.CommStatusResponseNone, TestFactory.HeldStatus);
+                }
+            }
+            finally
+            {
+                RecursiveBatchProcessor.ResponseTimeout = 60000;
             }
         }
     }

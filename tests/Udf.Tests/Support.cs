@@ -28,7 +28,8 @@ namespace MELSALIO.DataAcquisition.Udf.Tests
     {
         public TestDevice(int deviceId) : base(deviceId) { }
 
-        protected override TagProcessor GetNewTagProcessor(string tag) => tag == "unclaimed" ? null : new TestProcessor(tag);
+        protected override TagProcessor GetNewTagProcessor(string tag) => tag == "unclaimed" ? null
+            : tag == "unbuildable" ? throw new InvalidOperationException("no processor") : new TestProcessor(tag);
     }
 
     public class TestProcessor : TagProcessor

@@ -759,7 +759,7 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
                 throw new ArgumentException(string.Format("Invalid value. Valid values are between 0 and {0}", map.Length), "index");
             }
 
-            if (size < 0 || ((distance > 0 && size + index >= map.Length) || (distance < 0 && size > index + 1)))
+            if (size < 0 || (distance != 0 && size + index > map.Length))
             {
                 throw new ArgumentException(string.Format("{0} is invalid size", size), "size");
             }
@@ -1860,7 +1860,7 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
                 int objectCount = 0;
 
                 int i = 7;
-                do
+                while (i != pdu.Length)
                 {
                     if (objectCount++ > objectCountEstimate)
                     {
@@ -1890,7 +1890,6 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
 
                     i += length;
                 }
-                while (i != pdu.Length);
 
                 if (i == pdu.Length)
                 {
@@ -2048,6 +2047,10 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
 
                     buffer.Append(':');
                     buffer.Append(' ');
+                }
+                else if (counter++ > 0)
+                {
+                    buffer.Append(',');
                 }
 
                 buffer.Append(pair.Value == null ? "(null)" : pair.Value.ToString());

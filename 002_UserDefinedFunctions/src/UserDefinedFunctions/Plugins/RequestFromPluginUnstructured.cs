@@ -12,10 +12,7 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
             : base(SerializationClassTokenId.RequestFromPluginUnstructured)
         {
 
-            if (value != null)
-            {
-                Value = value;
-            }
+            Value = value ?? new byte[0];
         }
 
         internal RequestFromPluginUnstructured(BinaryReader binaryReader)

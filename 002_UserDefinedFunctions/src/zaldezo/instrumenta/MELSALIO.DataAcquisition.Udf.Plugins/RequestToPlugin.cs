@@ -911,8 +911,7 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
             byte[] value)
             : base(StatementExchangeUnit.SerializationClassTokenId.RequestToPluginUnstructured, statementId, tag)
         {
-            if (value != null)
-                Value = value;
+            Value = value ?? new byte[0];
         }
 
         /// <summary>

@@ -25,6 +25,11 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
         private bool _isEngaged;
         private bool _disposedValue;
 
+        /// <summary>
+        /// Time in milliseconds that a tag processor waits for the translator's answer to its device requests.
+        /// </summary>
+        internal static int ResponseTimeout { get; set; } = 60000;
+
         #region Initialization
 
         public RecursiveBatchProcessor(Device parentDevice, int deviceId, Transmitter transmitter)
@@ -439,8 +444,9 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
 
             if (_statements != null)
             {
-                foreach (StatementStatus status in _statements.Values)
+                foreach (KeyValuePair<int, StatementStatus> statement in _statements)
                 {
+                    var status = statement.Value;
                     var response = status.MessageFromPlugin;
                     if (response is ResultFromPlugin)
                     {
@@ -450,6 +456,7 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
                     else if (finalReply)
                     {
                         response = new ResultFromPluginJustStatus(CompletionStatus.NotSupportedRequest);
+                        response.StatementId = (short)statement.Key;
                         statementExchangeUnits.Add(response);
                         completeStatementIds.Add(response.StatementId);
                     }
@@ -504,7 +511,7 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
 
                     if (expectResponse)
                     {
-                        var signalId = System.Threading.WaitHandle.WaitAny(_dataArrivedOrShutdown);
+                        var signalId = System.Threading.WaitHandle.WaitAny(_dataArrivedOrShutdown, ResponseTimeout);
                         if (DeviceFactory.IsShutdown)
                             throw new ObjectDisposedException(typeof(RecursiveBatchProcessor).Name, "Shutdown.");
                         if (signalId == System.Threading.WaitHandle.WaitTimeout)
