@@ -4,12 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 
-using StatementExchangeUnit = MELSALIO.DataAcquisition.Udf.Plugins.StatementExchangeUnit;
-using RequestToPluginPing = MELSALIO.DataAcquisition.Udf.Plugins.RequestToPluginPing;
-using RequestToPluginConfigurationChanged = MELSALIO.DataAcquisition.Udf.Plugins.RequestToPluginConfigurationChanged;
-using RequestToPlugin = MELSALIO.DataAcquisition.Udf.Plugins.RequestToPlugin;
-using ResultFromPlugin = MELSALIO.DataAcquisition.Udf.Plugins.ResultFromPlugin;
-
 namespace MELSALIO.DataAcquisition.Udf.Plugins
 {
     /// <summary>

@@ -163,7 +163,7 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
             var deviceId     = binaryReader.ReadInt32();
             var sessionId    = binaryReader.ReadInt64();
             var exchangeId   = binaryReader.ReadInt16();
-            var count        = (int)binaryReader.ReadInt16();
+            var count        = binaryReader.ReadInt16();
 
             var statements = new StatementExchangeUnit[count];
             for (var i = 0; i < count; i++)

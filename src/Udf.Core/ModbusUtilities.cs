@@ -1612,7 +1612,7 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
             return Encoding.UTF8.GetString(bytes, 0, resultLength);
         }
 
-        #region Modbus ADU/PDM handling utilities
+        #region Modbus ADU/PDU handling utilities
 
         /// <summary>
         /// Extract function code from the given Modbus Protocol Data Unit.
@@ -2115,25 +2115,25 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
         /// <summary>
         /// Validates minimal response requirements for a given Modbus response.
         /// </summary>
-        /// <param name="reponsePdu">Response to validate.</param>
+        /// <param name="responsePdu">Response to validate.</param>
         /// <param name="requestPdu">Request that generated the response.</param>
         /// <returns>Validation status.</returns>
-        private static CompletionStatus ValidateModbusResponsePdu(byte[] reponsePdu, byte[] requestPdu)
+        private static CompletionStatus ValidateModbusResponsePdu(byte[] responsePdu, byte[] requestPdu)
         {
 
-            if (reponsePdu == null || reponsePdu.Length < 2)
+            if (responsePdu == null || responsePdu.Length < 2)
             {
                 return CompletionStatus.ModbusResponseInvalid;
             }
 
             CompletionStatus status;
-            if ((reponsePdu[0] & 0x80) != 0)
+            if ((responsePdu[0] & 0x80) != 0)
             {
-                status = reponsePdu.Length == 2 ? CompletionStatus.Okay : CompletionStatus.ModbusResponseInvalid;
+                status = responsePdu.Length == 2 ? CompletionStatus.Okay : CompletionStatus.ModbusResponseInvalid;
             }
             else
             {
-                status = ValidateFuctionSpecificResponse(reponsePdu, requestPdu);
+                status = ValidateFunctionSpecificResponse(responsePdu, requestPdu);
             }
 
             return status;
@@ -2143,10 +2143,10 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
         /// Validates minimal response requirements for suppoted Modbus operations.
         /// </summary>
         /// <remarks>Extend this function to support validation of more function codes.</remarks>
-        /// <param name="reponsePdu">Response to validate.</param>
+        /// <param name="responsePdu">Response to validate.</param>
         /// <param name="requestPdu">Request that generated the response.</param>
         /// <returns>Validation status.</returns>
-        private static CompletionStatus ValidateFuctionSpecificResponse(byte[] reponsePdu, byte[] requestPdu)
+        private static CompletionStatus ValidateFunctionSpecificResponse(byte[] responsePdu, byte[] requestPdu)
         {
             CompletionStatus status;
             byte functionCode = requestPdu[0];
@@ -2154,7 +2154,7 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
             {
                 case (byte)ModbusFunctionCode.ReadHoldingRegister:
                 case (byte)ModbusFunctionCode.ReadInputRegister:
-                    status = ValidateFC3FC4Response(reponsePdu, requestPdu);
+                    status = ValidateFC3FC4Response(responsePdu, requestPdu);
                     break;
                 default:
                     status = CompletionStatus.Okay;
@@ -2167,10 +2167,10 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
         /// <summary>
         /// Validates a response to a register read; its length must match the number of registers requested.
         /// </summary>
-        /// <param name="reponsePdu">Response to validate.</param>
+        /// <param name="responsePdu">Response to validate.</param>
         /// <param name="requestPdu">Request that generated the response.</param>
         /// <returns>Validation status.</returns>
-        private static CompletionStatus ValidateFC3FC4Response(byte[] reponsePdu, byte[] requestPdu)
+        private static CompletionStatus ValidateFC3FC4Response(byte[] responsePdu, byte[] requestPdu)
         {
             if (requestPdu.Length != 5)
             {
@@ -2180,11 +2180,11 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
             int requestResponseLength = ((requestPdu[3] * 256) + requestPdu[4]) * 2 + 2;
             CompletionStatus status;
 
-            if (reponsePdu.Length != requestResponseLength)
+            if (responsePdu.Length != requestResponseLength)
             {
                 status = CompletionStatus.ModbusResponseUnexpectedLength;
             }
-            else if (reponsePdu.Length != reponsePdu[1] + 2)
+            else if (responsePdu.Length != responsePdu[1] + 2)
             {
                 status = CompletionStatus.ModbusResponseInvalid;
             }
@@ -2196,6 +2196,6 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
             return status;
         }
 
-        #endregion Modbus ADU/PDM handling utilities
+        #endregion Modbus ADU/PDU handling utilities
     }
 }

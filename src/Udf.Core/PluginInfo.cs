@@ -38,11 +38,10 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
         public static PluginInfo FromJson(string json)
         {
             byte[] bytes = Encoding.UTF8.GetBytes(json);
-            var json_seller = new DataContractJsonSerializer(typeof(PluginInfo));
-            using (var ms = new MemoryStream(bytes))
+            var jsonSerializer = new DataContractJsonSerializer(typeof(PluginInfo));
+            using (var memoryStream = new MemoryStream(bytes))
             {
-                var result = (PluginInfo)json_seller.ReadObject(ms);
-                return result;
+                return (PluginInfo)jsonSerializer.ReadObject(memoryStream);
             }
         }
         /// <summary>
@@ -52,13 +51,13 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
         /// object</returns>
         public string ToJson()
         {
-            var json_seller = new DataContractJsonSerializer(typeof(PluginInfo));
+            var jsonSerializer = new DataContractJsonSerializer(typeof(PluginInfo));
             byte[] bytes;
 
-            using (var mem_stream = new MemoryStream())
+            using (var memoryStream = new MemoryStream())
             {
-                json_seller.WriteObject(mem_stream, this);
-                bytes = mem_stream.ToArray();
+                jsonSerializer.WriteObject(memoryStream, this);
+                bytes = memoryStream.ToArray();
             }
             return Encoding.UTF8.GetString(bytes);
         }

@@ -87,8 +87,7 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
                             }
                             else
                             {
-                                var id = (int)statement.StatementId;
-                                _statements[id].MessageToPlugin = statement;
+                                _statements[statement.StatementId].MessageToPlugin = statement;
                             }
                         }
 
@@ -144,10 +143,10 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
 
             if (processor != null)
             {
-                _statementIdsToEngage.Enqueue((int)mtp.StatementId);
+                _statementIdsToEngage.Enqueue(mtp.StatementId);
                 processor.EngagedStatementId = mtp.StatementId;
             }
-            _statements.Add((int)mtp.StatementId, new StatementStatus(processor, mtp));
+            _statements.Add(mtp.StatementId, new StatementStatus(processor, mtp));
         }
 
 
@@ -245,7 +244,7 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
         }
 
 
-        #region IPlugInManager
+        #region IDevice
 
         public TranslatorAssets GetTranslatorAssets()
         {
@@ -257,7 +256,7 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
                 "Get Asset.ExtensionFileName", "Get Asset.EventFileName", "Get Asset.PluginAssemblyName"
             });
 
-            var result = Send((RequestFromPlugin)requests);
+            var result = Send(requests);
             if (result.Status != CompletionStatus.Okay)
                 return null;
 
@@ -497,7 +496,7 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
             var exchangeError = _exchangeError;
             var exchangeId = _currentExchangeId;
             var sessionId = _currentSessionId;
-            var status5 = exchangeError ? _status : CompletionStatus.ErrorSystemInternal;
+            var exchangeStatus = exchangeError ? _status : CompletionStatus.ErrorSystemInternal;
             try
             {
                 if (!exchangeError)
@@ -518,11 +517,11 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
                             throw new TimeoutException("Did not receive a response from translator in the time allotted.");
 
                         if (!_exchangeError)
-                            status5 = CompletionStatus.Okay;
+                            exchangeStatus = CompletionStatus.Okay;
                     }
                     else
                     {
-                        status5 = CompletionStatus.Okay;
+                        exchangeStatus = CompletionStatus.Okay;
                     }
                 }
             }
@@ -534,14 +533,14 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
                 {
                     _exchangeError = true;
                     if (ex is TimeoutException)
-                        status5 = CompletionStatus.CommStatusResponseNone;
+                        exchangeStatus = CompletionStatus.CommStatusResponseNone;
                     else if (ex is ObjectDisposedException)
-                        status5 = CompletionStatus.Disposing;
+                        exchangeStatus = CompletionStatus.Disposing;
                     else
-                        status5 = CompletionStatus.ErrorSystemInternal;
+                        exchangeStatus = CompletionStatus.ErrorSystemInternal;
                 }
             }
-            _status = status5;
+            _status = exchangeStatus;
         }
 
         private int GetNextStatementIdToEngage()

@@ -785,8 +785,6 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
             : base(StatementExchangeUnit.SerializationClassTokenId.RequestFromPluginModbusVerbatim)
         {
             this.Bytes = value;
-            if (value != null)
-                this.Bytes = value;
         }
 
         /// <summary>

@@ -29,8 +29,7 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
 
             try
             {
-                object valueAsObject = Convert.ChangeType(rawValue, typeof(TValue));
-                value = (TValue)valueAsObject;
+                value = (TValue)Convert.ChangeType(rawValue, typeof(TValue));
                 return CompletionStatus.Okay;
             }
             catch
@@ -159,47 +158,47 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
 
         public override string ToDiagnosticString()
         {
-            var input = new StringBuilder();
+            var diag = new StringBuilder();
 
-            input.Append('{');
-            input.Append("=nvs");
-            input.Append(' ');
-            input.Append(base.ToDiagnosticString());
-            input.Append(' ');
-            input.Append('[');
+            diag.Append('{');
+            diag.Append("=nvs");
+            diag.Append(' ');
+            diag.Append(base.ToDiagnosticString());
+            diag.Append(' ');
+            diag.Append('[');
 
             for (var i = 0; i < this._jsonValue.Length; i++)
             {
                 if (this._jsonValue[i] == null)
                 {
-                    input.Append("null");
+                    diag.Append("null");
                 }
                 else
                 {
-                    input.Append('"');
+                    diag.Append('"');
                     if (this._jsonValue[i].Length <= 256)
                     {
-                        input.Append(this._jsonValue[i]);
+                        diag.Append(this._jsonValue[i]);
                     }
                     else
                     {
-                        input.Append(this._jsonValue[i].Substring(0, 256));
-                        input.Append("...");
+                        diag.Append(this._jsonValue[i].Substring(0, 256));
+                        diag.Append("...");
                     }
 
-                    input.Append('"');
+                    diag.Append('"');
                 }
 
                 if (i < this._jsonValue.Length - 1)
                 {
-                    input.Append(' ');
+                    diag.Append(' ');
                 }
             }
 
-            input.Append(']');
-            input.Append('}');
+            diag.Append(']');
+            diag.Append('}');
 
-            return input.ToString();
+            return diag.ToString();
         }
     }
 }

@@ -102,7 +102,7 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
             }
             bool requiresResponse, requiresConfirmation;
             RequestFromPluginModbusWrite modbusWriteRequest = _setValueToBlock(out requiresResponse, out requiresConfirmation,
-                (object)value, RegisterBlock, user, password);
+                value, RegisterBlock, user, password);
             ResultToPlugin response = device.Send(requiresResponse, requiresConfirmation, modbusWriteRequest);
             return new ResultFromPluginJustStatus(response.Status);
         }

@@ -32,9 +32,9 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
                 return new ResultFromPluginJustStatus(CompletionStatus.INVALID_TAG_REQUEST);
             }
 
-            bool dataGet = _objectId < 0;
-            byte objectId = (byte)(dataGet ? 0 : _objectId);
-            byte readDeviceIdCode = (byte)(dataGet ? 0x1 : 0x4);
+            bool readAllObjects = _objectId < 0;
+            byte objectId = (byte)(readAllObjects ? 0 : _objectId);
+            byte readDeviceIdCode = (byte)(readAllObjects ? 0x1 : 0x4);
             var request = new RequestFromPluginModbusVerbatim(new byte[]
                 { 43, // encapsulated interface transport
                     14, // read device identification
@@ -49,7 +49,7 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
             }
             else
             {
-                IDictionary<byte, object> dict =
+                IDictionary<byte, object> idObjects =
                     ModbusUtilities.ProcessFC4314Response((result as ResultToPluginBytes).Value, ref status);
                 if (status != CompletionStatus.Okay)
                 {
@@ -57,16 +57,16 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
                 }
                 else
                 {
-                    if (!dataGet && dict.Count != 1)
+                    if (!readAllObjects && idObjects.Count != 1)
                     {
                         resultFromPlugin = new ResultFromPluginJustStatus(CompletionStatus.RESPONSE_BLOCK_INCORRECT);
                     }
                     else
                     {
                         resultFromPlugin = new ResultFromPluginString(status,
-                            dataGet
-                                ? ModbusUtilities.WriteFC4314ResponseAsJson(dict)
-                                : ModbusUtilities.WriteFC4314Response(dict, true));
+                            readAllObjects
+                                ? ModbusUtilities.WriteFC4314ResponseAsJson(idObjects)
+                                : ModbusUtilities.WriteFC4314Response(idObjects, true));
                     }
                 }
             }

@@ -24,8 +24,7 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
             var result = string.Empty;
             for (var j = (int)numberOfCallbacks; j > 0; j--)
             {
-                var pong = ((ResultToPluginString)device.Send(new RequestFromPluginPingPayload())).Value;
-                result += pong;
+                result += ((ResultToPluginString)device.Send(new RequestFromPluginPingPayload())).Value;
             }
 
             return new ResultFromPluginString(CompletionStatus.Okay, "PONG " + Tag + ": " + result);
