@@ -18,7 +18,7 @@ namespace MELSALIO.DataAcquisition.Udf.Common
 		/// </returns>
 		public static DateTime GetDallatiaTimestamp(ushort[] block, int index)
 		{
-			return GetDallatiaTimestamp((Plugins.IModbusRegisterList)new Plugins.ModbusList(block), index);
+			return GetDallatiaTimestamp(new Plugins.ModbusList(block), index);
 		}
 
 		/// <summary>Get timestamp value from six Modbus registers encoded in the Dallatia proprietary way.</summary>
@@ -76,7 +76,7 @@ namespace MELSALIO.DataAcquisition.Udf.Common
 		/// <returns>The number of Modbus registers which contain the encoded timestamp.</returns>
 		public static int PackDallatiaTimestamp(ushort[] block, int index, DateTime timestamp)
 		{
-			return PackDallatiaTimestamp((Plugins.IModbusRegisterList)new Plugins.ModbusList(block), index, timestamp);
+			return PackDallatiaTimestamp(new Plugins.ModbusList(block), index, timestamp);
 		}
 
 		/// <summary>Store a UDF timestamp in six 16-bit Modbus registers.</summary>
@@ -87,7 +87,7 @@ namespace MELSALIO.DataAcquisition.Udf.Common
 		/// <exception cref="ArgumentNullException"><paramref name="map"/> is null.</exception>
 		public static int PackDallatiaTimestamp(Plugins.IModbusRegisterList map, int index, DateTime timestamp)
 		{
-			if ((object)map == null) throw new ArgumentNullException("map");
+			if (map == null) throw new ArgumentNullException("map");
 
 			// base core protection functions use unsigned integer values from 1-based integer constants
 			map[index] = (ushort)(timestamp.Month);
