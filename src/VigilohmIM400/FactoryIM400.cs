@@ -16,8 +16,7 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.VigilohmIM400
         /// <returns>Returns new Device object.</returns>
         public override Device GetNewDeviceObject(int deviceId)
         {
-            var device = new DeviceIM400(deviceId);
-            return device;
+            return new DeviceIM400(deviceId);
         }
     }
 }

@@ -57,8 +57,8 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.VigilohmIM400
         [SuppressMessage("Microsoft.Performance", "CA1822:MarkMembersAsStatic")]
         private bool PerformCustomTimeSync(IDevice device)
         {
-            var customeField = new RequestFromPluginInfoQuery(new[] { "GET Nom.CustomProperty1" });
-            var result = device.Send(new RequestSetFromPlugin(new RequestFromPlugin[] { customeField }));
+            var customPropertyQuery = new RequestFromPluginInfoQuery(new[] { "GET Nom.CustomProperty1" });
+            var result = device.Send(new RequestSetFromPlugin(new RequestFromPlugin[] { customPropertyQuery }));
             if (result != null && result.Responses != null && result.Responses[0].IsOkay &&
                 !result.Responses[0].PrettyPrint().Contains("No") &&
                 SynchronizeClock(device, null, true, false, false, null, null).IsOkay)
@@ -99,17 +99,15 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.VigilohmIM400
 
             DateTime time = timesync.Value;
 
-            var tc = new short[4];
-            tc[0] = (short)((int)time.Year % 100);
-            tc[1] = (short)(time.Month);
-            tc[1] = (short)((tc[1] << 8) + (short)time.Day);
+            var clockRegisters = new short[4];
+            clockRegisters[0] = (short)(time.Year % 100);
+            clockRegisters[1] = (short)(time.Month);
+            clockRegisters[1] = (short)((clockRegisters[1] << 8) + time.Day);
 
-            int temp = time.Hour;
-            temp = (temp << 8) + time.Minute;
-            tc[2] = (short)temp;
+            clockRegisters[2] = (short)((time.Hour << 8) + time.Minute);
 
-            tc[3] = (short)(time.Second * 1000);
-            var resultToPluginBase = device.Send(new RequestFromPluginModbusWrite(ModbusPrimaryDataType.PrimaryRegister, DeviceIM400.DeviceClockAddress, tc));
+            clockRegisters[3] = (short)(time.Second * 1000);
+            var resultToPluginBase = device.Send(new RequestFromPluginModbusWrite(ModbusPrimaryDataType.PrimaryRegister, DeviceIM400.DeviceClockAddress, clockRegisters));
 
             if (!resultToPluginBase.IsOkay)
             {

@@ -38,7 +38,7 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.VigilohmIM400
         private const ushort EventHeaderAddress = 0x4E1C;
         private const ushort EventRecordStartAddress = 0x4E22;
         private const int RecordLength = 12;
-        private const int DefualtEventReadRequest = 60;
+        private const int DefaultEventReadRequest = 60;
         private const int NumberOfRecordsInBlock = 10;
         private const ushort HistorySize = 60;
         private const ushort MaxEntryNumber = 65535; //0xFFFF;
@@ -192,8 +192,7 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.VigilohmIM400
             int blockCount = PendingEventCount / NumberOfRecordsInBlock;
             for (int i = 0; i < blockCount; i++)
             {
-                const ushort recordLength = 10 * 12;
-                requests.Add(new RequestFromPluginModbusRead(startAddress, recordLength));
+                requests.Add(new RequestFromPluginModbusRead(startAddress, length));
                 startAddress += length;
             }
 
@@ -218,16 +217,16 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.VigilohmIM400
             if (LastKnownEventNumber == 0)
             {
                 int recordedEventsAfterLastPowerCycle = MostRecentEventNumber - FirstEventEntryNumber + 1;
-                if (MostRecentEventNumber > DefualtEventReadRequest)
+                if (MostRecentEventNumber > DefaultEventReadRequest)
                 {
-                    eventCount = DefualtEventReadRequest - recordedEventsAfterLastPowerCycle;
+                    eventCount = DefaultEventReadRequest - recordedEventsAfterLastPowerCycle;
                     startAddress = startAddress + (recordedEventsAfterLastPowerCycle * RecordLength);
                 }
                 else
                 {
                     eventCount = ActualNumberOfEvents;
                 }
-                eventCount = eventCount > DefualtEventReadRequest ? DefualtEventReadRequest : eventCount;
+                eventCount = eventCount > DefaultEventReadRequest ? DefaultEventReadRequest : eventCount;
             }
             else
             {
@@ -247,12 +246,12 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.VigilohmIM400
                 else
                 {
                     int extraEventCount = eventCount - recordedEventsAfterLastPowerCycle;
-                    lastEventPosition = DefualtEventReadRequest - extraEventCount;
+                    lastEventPosition = DefaultEventReadRequest - extraEventCount;
                     eventCount = extraEventCount == 0 ? eventCount : extraEventCount;
                 }
 
-                eventCount = eventCount > DefualtEventReadRequest ? DefualtEventReadRequest : eventCount;
-                lastEventPosition = lastEventPosition == DefualtEventReadRequest ? 0 : lastEventPosition;
+                eventCount = eventCount > DefaultEventReadRequest ? DefaultEventReadRequest : eventCount;
+                lastEventPosition = lastEventPosition == DefaultEventReadRequest ? 0 : lastEventPosition;
                 startAddress = EventRecordStartAddress + (lastEventPosition * RecordLength);
             }
             return new KeyValuePair<int, int>(eventCount, startAddress);
@@ -274,16 +273,16 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.VigilohmIM400
             List<ResultFromPluginRecord> records = new List<ResultFromPluginRecord>();
             if (response != null)
             {
-                var resultSetToPlugin = new List<short>();
-                foreach (var resultToPlugin in response.Responses.ToList())
+                var registers = new List<short>();
+                foreach (var resultToPlugin in response.Responses)
                 {
                     if (resultToPlugin.Status == CompletionStatus.Success)
                     {
-                        resultSetToPlugin.AddRange(
-                            (resultToPlugin as ResultToPluginRegisters).Value.ToList());
+                        registers.AddRange(
+                            (resultToPlugin as ResultToPluginRegisters).Value);
                     }
                 }
-                records = GetRecordFromValidBlock(device, resultSetToPlugin.ToArray()).ToList<ResultFromPluginRecord>();
+                records = GetRecordFromValidBlock(device, registers.ToArray()).ToList<ResultFromPluginRecord>();
             }
             return records.ToArray();
         }
@@ -387,14 +386,14 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.VigilohmIM400
             var millisecond = dateTimeBlock[3] % 1000;
 
             // Handle seconds overflow
-            if (second == DefualtEventReadRequest)
+            if (second == 60)
             {
                 second = 0;
                 minute++;
             }
 
             // Handle minute overflow
-            if (minute == DefualtEventReadRequest)
+            if (minute == 60)
             {
                 minute = 0;
                 hour++;
