@@ -44,7 +44,7 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.VigilohmIM400
         private const ushort MaxEntryNumber = 65535; //0xFFFF;
         private const ushort UnknownHandle = 30000;
 
-        private static ulong _lastKnownRecordCookie;
+        private static ulong s_lastKnownRecordCookie;
 
         public ushort ActualNumberOfEvents { get; set; }
         public ushort MostRecentEventNumber { get; set; }
@@ -101,7 +101,7 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.VigilohmIM400
 
             if (result.Cookies != null && result.Cookies.TryGetValue(IM400EventEntryTypeId, out cookieValue))
             {
-                _lastKnownRecordCookie = cookieValue;
+                s_lastKnownRecordCookie = cookieValue;
                 LastKnownEventNumber = GetLastPositionFromCookie();
             }
 
@@ -345,7 +345,7 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.VigilohmIM400
                 {
                     // Primary event
                     string entryID = (10000 + eventCode).ToString(CultureInfo.InvariantCulture);
-                    records.Add(new LogRecordEvent(eventTimestamp, eventTag, IM400EventEntryTypeId, _lastKnownRecordCookie, 22u, 0, entryID, "H:" + entryID, primaryEventEffect, "H:" + entryID, secondaryEventEffect));
+                    records.Add(new LogRecordEvent(eventTimestamp, eventTag, IM400EventEntryTypeId, s_lastKnownRecordCookie, 22u, 0, entryID, "H:" + entryID, primaryEventEffect, "H:" + entryID, secondaryEventEffect));
 
                     if (!primaryEventCause.ContainsKey(eventTag))
                     {
@@ -358,7 +358,7 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.VigilohmIM400
                     if (primaryEventCause.TryGetValue(eventTag - 1, out entryID))
                     {
                         records.Add(new LogRecordEvent(eventTimestamp, (ushort)(eventTag - 1),
-                            IM400EventEntryTypeId, _lastKnownRecordCookie, 38u, 0, entryID, "H:" + entryID, primaryEventEffect, "H:" + entryID, secondaryEventEffect));
+                            IM400EventEntryTypeId, s_lastKnownRecordCookie, 38u, 0, entryID, "H:" + entryID, primaryEventEffect, "H:" + entryID, secondaryEventEffect));
                         primaryEventCause.Remove(eventTag - 1);
                     }
                 }
@@ -526,7 +526,7 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.VigilohmIM400
         /// <param name="value">Position value</param>
         private static void StoreLastPositionToCookie(ushort value)
         {
-            _lastKnownRecordCookie = (_lastKnownRecordCookie & 0xFFFF0000FFFFFFFF) + ((ulong)value << 32);
+            s_lastKnownRecordCookie = (s_lastKnownRecordCookie & 0xFFFF0000FFFFFFFF) + ((ulong)value << 32);
         }
 
         /// <summary>
@@ -535,7 +535,7 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.VigilohmIM400
         /// <returns>Last Position</returns>
         private static ushort GetLastPositionFromCookie()
         {
-            return (ushort)((_lastKnownRecordCookie >> 32) & 0xFFFF);
+            return (ushort)((s_lastKnownRecordCookie >> 32) & 0xFFFF);
         }
     }
 }
