@@ -167,7 +167,7 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
         /// the specified tag</returns>
         protected abstract TagProcessor GetNewTagProcessor(string tag);
         #endregion
-        #region IDispose support
+        #region IDisposable support
         private bool disposedValue = false; // To detect redundant calls
 
         protected virtual void Dispose(bool disposing)
