@@ -107,6 +107,10 @@ namespace MELSALIO.DataAcquisition.DeviceDrivers.VigilohmIM400
             clockRegisters[2] = (short)((time.Hour << 8) + time.Minute);
 
             clockRegisters[3] = (short)(time.Second * 1000);
+            if (doNotExecute)
+            {
+                return new ResultFromPluginJustStatus(CompletionStatus.Okay);
+            }
             var resultToPluginBase = device.Send(new RequestFromPluginModbusWrite(ModbusPrimaryDataType.PrimaryRegister, DeviceIM400.DeviceClockAddress, clockRegisters));
 
             if (!resultToPluginBase.IsOkay)

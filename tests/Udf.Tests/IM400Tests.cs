@@ -45,6 +45,9 @@ namespace MELSALIO.DataAcquisition.Udf.Tests
             {
                 Assert.Equal(CompletionStatus.RequestNotHandled, Hosts.Status(host.Request(new RequestToPluginReadValue(1, "clock"))));
 
+                Assert.Equal(CompletionStatus.Okay, Hosts.Status(host.Request(new RequestToPluginSynchronizeClock(1, "clock", "UTC", false, false, true, null, null))));
+                Assert.False(device.Registers.ContainsKey(307));
+
                 Assert.Equal(CompletionStatus.Okay, Hosts.Status(host.Request(Hosts.Sync("clock", "UTC", false))));
                 var now = DateTime.UtcNow;
                 Assert.Equal(now.Year % 100, device.Registers[307]);
