@@ -1876,7 +1876,7 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
                     }
 
                     int length = pdu[i++];
-                    if (i + length > pdu.Length)
+                    if (i + length > pdu.Length || result.ContainsKey(id))
                     {
                         status = CompletionStatus.ModbusResponseInvalid;
                         break;

@@ -146,6 +146,7 @@ namespace MELSALIO.DataAcquisition.Udf.Tests
         [InlineData(new byte[] { 43, 14, 1, 0x81, 0, 0, 1, 0, 9, 65 }, CompletionStatus.ModbusResponseInvalid)]
         [InlineData(new byte[] { 43, 14, 1, 0x81, 0, 0, 1, 0 }, CompletionStatus.ModbusResponseInvalid)]
         [InlineData(new byte[] { 43, 14, 1, 0x81, 0, 0, 0, 0, 1, 65, 1, 1, 66 }, CompletionStatus.ModbusResponseInvalid)]
+        [InlineData(new byte[] { 43, 14, 1, 0x81, 0, 0, 2, 0, 1, 65, 0, 1, 66 }, CompletionStatus.ModbusResponseInvalid)]
         public void ShortOrMalformedIdentificationResponses(byte[] pdu, CompletionStatus expected)
         {
             var status = CompletionStatus.Okay;
