@@ -22,7 +22,7 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
                 throw new ArgumentNullException(nameof(device));
 
             var result = string.Empty;
-            for (var j = (int)numberOfCallbacks; j > 0; j--)
+            for (var j = RandomizeNumberOfCallbacks(numberOfCallbacks); j > 0; j--)
             {
                 result += ((ResultToPluginString)device.Send(new RequestFromPluginPingPayload())).Value;
             }

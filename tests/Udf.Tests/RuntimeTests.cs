@@ -92,6 +92,7 @@ namespace MELSALIO.DataAcquisition.Udf.Tests
             {
                 var final = host.Request(new RequestToPluginPing(1, "Ping", 3));
                 Assert.Equal("PONG Ping: [1][2][3]", Hosts.Result<ResultFromPluginString>(final).Value);
+                Assert.Equal("PONG Ping: [4]", Hosts.Result<ResultFromPluginString>(host.Request(new RequestToPluginPing(1, "Ping", 0.999))).Value);
             }
         }
 
