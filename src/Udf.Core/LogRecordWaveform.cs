@@ -157,10 +157,10 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
       stringBuilder.Append(' ');
       stringBuilder.Append(Offset.ToString(System.Globalization.CultureInfo.InvariantCulture));
       stringBuilder.Append('[');
-      for (var i = 0; i < Samples.Length; ++i)
+      for (var i = 0; Samples != null && i < Samples.Length; ++i)
       {
         stringBuilder.Append(Samples[i].ToString(System.Globalization.CultureInfo.InvariantCulture));
-        if (i > 256)
+        if (i >= 255 && i < Samples.Length - 1)
         {
           stringBuilder.Append("...");
           break;

@@ -184,8 +184,10 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
             for (var i = 0; i < Statements.Length; i++)
             {
                 builder.Append(Statements[i] == null ? "!NULL!" : Statements[i].ToDiagnosticString());
-                builder.Append(i < Statements.Length - 1 ? ' ' : ']');
+                if (i < Statements.Length - 1)
+                    builder.Append(' ');
             }
+            builder.Append(']');
             return builder.ToString();
         }
     }

@@ -832,7 +832,7 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
             {
                 sb.Append(' ');
                 sb.Append(this.Bytes[index]);
-                if (index > 256)
+                if (index >= 255 && index < this.Bytes.Length - 1)
                 {
                     sb.Append("...");
                     break;

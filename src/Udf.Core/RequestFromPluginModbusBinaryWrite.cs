@@ -74,7 +74,7 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
             {
                 diag.Append(Bits[length - i - 1] ? "1" : "0");
 
-                if (i > 256)
+                if (i >= 255 && i < length - 1)
                 {
                     diag.Append("...");
                     break;

@@ -964,7 +964,7 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
             {
                 sb.Append(' ');
                 sb.Append(this.Value[index]);
-                if (index > 256)
+                if (index >= 255 && index < this.Value.Length - 1)
                 {
                     sb.Append("...");
                     break;

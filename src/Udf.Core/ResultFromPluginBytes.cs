@@ -111,7 +111,7 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
       {
         stringBuilder.Append(' ');
         stringBuilder.Append(Value[i]);
-        if(i > 256)
+        if(i >= 255 && i < count - 1)
         {
           stringBuilder.Append("...");
           break;

@@ -48,7 +48,7 @@ namespace MELSALIO.DataAcquisition.Udf.Plugins
             {
                 diag.Append(' ');
                 diag.Append(Value[i]);
-                if (i > 256)
+                if (i >= 255 && i < length - 1)
                 {
                     diag.Append("...");
                     break;

@@ -94,12 +94,20 @@ namespace MELSALIO.DataAcquisition.Udf.Tests
             })));
             Assert.Contains("{1 ?Uns raw}", empty.ToDiagnosticString());
             Assert.Empty(((RequestFromPluginUnstructured)((RequestSetFromPlugin)empty.Statements[1]).Requests[0]).Value);
+            Assert.EndsWith("[]}", new LogRecordDataSamples(time, null).ToDiagnosticString());
+            Assert.EndsWith("[]}", new LogRecordWaveform(time, 0, 1, 2, time, 50, 0.5, -1, null).ToDiagnosticString());
+
+            var shown = string.Concat(Enumerable.Repeat(" 0", 256));
+            Assert.EndsWith("Okay" + shown + "...}", new ResultToPluginUnstructured(CompletionStatus.Okay, new byte[258]).ToDiagnosticString());
+            Assert.EndsWith("Okay" + shown + "}", new ResultToPluginUnstructured(CompletionStatus.Okay, new byte[256]).ToDiagnosticString());
+            Assert.Equal("{?vrb" + shown + "...}", new RequestFromPluginModbusVerbatim(new byte[258]).ToDiagnosticString());
         }
 
         [Fact]
         public void StopMessageAndDeviceIdAreReadFromRawBytes()
         {
             Assert.True(Message.IsStopMessage(Message.Serialize(Message.GetStopMessage(2))));
+            Assert.EndsWith("[]", Message.GetStopMessage(2).ToDiagnosticString());
             var bytes = Message.Serialize(new Message(2, 513, 1, 1, new StatementExchangeUnit[0]));
             Assert.False(Message.IsStopMessage(bytes));
             Assert.False(Message.IsStopMessage(new byte[4]));
